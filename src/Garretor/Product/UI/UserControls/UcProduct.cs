@@ -2916,7 +2916,14 @@ namespace Garretor.Product.UI.UserControls
             // EM_SETCUEBANNER shows grey placeholder text in an empty edit box; wParam 0 hides it
             // while the box has focus.
             const int EM_SETCUEBANNER = 5377;
-            SendMessage(control.Handle, EM_SETCUEBANNER, 0, text);
+            try
+            {
+                SendMessage(control.Handle, EM_SETCUEBANNER, 0, text);
+            }
+            catch (DllNotFoundException)
+            {
+                // Without user32.dll (Mono off Windows) the boxes simply show no hint.
+            }
         }
 
         private void SetHintText()

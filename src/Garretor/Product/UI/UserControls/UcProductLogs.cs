@@ -15,7 +15,7 @@ using Garretor.Internationalization;
 using Garretor.Logging;
 using Garretor.Product.Entities;
 using Garretor.Product.Managers;
-using Garretor.Product.Properties;
+using Garretor.Product.UI.Properties;
 using Garretor.Repositories;
 using Garretor.Windows;
 using Garretor.Windows.Forms;
@@ -322,8 +322,8 @@ namespace Garretor.Product.UI.UserControls
             try
             {
                 // Row headers number rows across pages rather than within the page. If
-                // PreviousCount is 20, the row at index 0 shows 20 and the next row shows 21.
-                e.Row.HeaderCell.Value = string.Format("{0}",(e.Row.Index + _pageModel.PreviousCount));
+                // PreviousCount is 20, the row at index 0 shows 21 and the next row shows 22.
+                e.Row.HeaderCell.Value = string.Format("{0}",(e.Row.Index + 1 + _pageModel.PreviousCount));
             }
             catch (Exception exception)
             {
