@@ -37,6 +37,7 @@ namespace Garretor.Windows.Forms
 
             Controls.Add(pnlData);
             Controls.Add(pnlTitle);
+            Font = new Font("宋体", 12F);
             Name = "UcDataTable";
             Size = new Size(1024, 768);
             pnlTitle.ResumeLayout(false);

@@ -110,7 +110,9 @@ namespace Garretor.Product.UI.UserControls.Backup
                 dvData.DataSource = bindingList;
                 // 
                 dvData.RowHeadersWidthSizeMode = DataGridViewRowHeadersWidthSizeMode.DisableResizing;
-                dvData.AutoResizeRowHeadersWidth(DataGridViewRowHeadersWidthSizeMode.AutoSizeToAllHeaders);
+                // Mono refuses to size hidden row headers, so only visible ones are sized.
+                if (dvData.RowHeadersVisible)
+                    dvData.AutoResizeRowHeadersWidth(DataGridViewRowHeadersWidthSizeMode.AutoSizeToAllHeaders);
                 //
                 RefreshData();
             }
