@@ -41,6 +41,7 @@ namespace Garretor.Product.UI.UserControls.Backup
             this.btnRefresh = new System.Windows.Forms.Button();
             this.btnCompare = new System.Windows.Forms.Button();
             this.btnDescribe = new System.Windows.Forms.Button();
+            this.btnDbCompare = new System.Windows.Forms.Button();
             this.flpButtons = new System.Windows.Forms.FlowLayoutPanel();
             this.btnSelectCancel = new System.Windows.Forms.Button();
             this.btnSelectConfirm = new System.Windows.Forms.Button();
@@ -148,6 +149,17 @@ namespace Garretor.Product.UI.UserControls.Backup
             this.btnDescribe.UseVisualStyleBackColor = true;
             this.btnDescribe.Click += new System.EventHandler(this.Button_Click);
             // 
+            // btnDbCompare
+            // 
+            this.btnDbCompare.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnDbCompare.Margin = new System.Windows.Forms.Padding(3, 1, 3, 3);
+            this.btnDbCompare.Name = "btnDbCompare";
+            this.btnDbCompare.Size = new System.Drawing.Size(122, 32);
+            this.btnDbCompare.TabIndex = 1;
+            this.btnDbCompare.Text = "数据库比对";
+            this.btnDbCompare.UseVisualStyleBackColor = true;
+            this.btnDbCompare.Click += new System.EventHandler(this.Button_Click);
+            // 
             // flpButtons
             // 
             this.flpButtons.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
@@ -156,6 +168,7 @@ namespace Garretor.Product.UI.UserControls.Backup
             this.flpButtons.Controls.Add(this.btnRefresh);
             this.flpButtons.Controls.Add(this.btnCompare);
             this.flpButtons.Controls.Add(this.btnDescribe);
+            this.flpButtons.Controls.Add(this.btnDbCompare);
             this.flpButtons.Controls.Add(this.btnSelectCancel);
             this.flpButtons.Controls.Add(this.btnSelectConfirm);
             this.flpButtons.FlowDirection = System.Windows.Forms.FlowDirection.RightToLeft;
@@ -309,6 +322,7 @@ namespace Garretor.Product.UI.UserControls.Backup
         internal System.Windows.Forms.DataGridView dvData;
         private System.Windows.Forms.Button btnRefresh;
         private System.Windows.Forms.Button btnDescribe;
+        private System.Windows.Forms.Button btnDbCompare;
         private System.Windows.Forms.Button btnCompare;
         private System.Windows.Forms.FlowLayoutPanel flpButtons;
         private System.Windows.Forms.Button btnSelectCancel;
