@@ -221,11 +221,13 @@ namespace Garretor.Product.UI.UserControls
 
 
                     ucProductLogs.KeepDays = _productManager.ProductConfig.LogDays;
-                    // The language subscription made in Load is removed on dispose, so the global
-                    // manager stops calling into this control.
+                    // The language subscription made in Load is removed and the auto-save timer
+                    // stopped on dispose, so neither calls into this control afterwards.
                     this.Disposed += (ss, ee) =>
                     {
                         GlobalInternationalizationManager.Language.OnLanguageChanged -= OnLanguageChanged;
+                        _saveTimer?.Stop();
+                        _saveTimer?.Dispose();
                     };
                 }
             }
@@ -661,6 +663,12 @@ namespace Garretor.Product.UI.UserControls
                             {
                                 thatProductInfo = productList[0];
                             }
+
+                            // No live recipe has this Id: Save creates it, Update reports 4.
+                            if (thatProductInfo == null)
+                            {
+                                return useSaveLog ? await CreateProductAsync(productInfo) : 4;
+                            }
                             // The backup snapshot is taken before ProductCopy overwrites the
                             // fetched row, so the backup holds the previous content.
                             var backupProductInfo = new Product_row();
@@ -728,6 +736,7 @@ namespace Garretor.Product.UI.UserControls
                     }
                     catch (Exception ex)
                     {
+                        errCode = 3;
                         var msgLog = ex.Message + Environment.NewLine + ex.StackTrace;
                         Debug.WriteLine(msgLog);
                         _logger.LogError(msgLog);
