@@ -23,17 +23,6 @@ namespace Garretor.Windows.Forms
         }
 
         /// <summary>
-        /// 在控件线程上执行，不等待。
-        /// </summary>
-        public static void BeginInvoke(this Control control, Action action)
-        {
-            if (control.IsHandleCreated)
-                control.BeginInvoke((Delegate)action);
-            else
-                action();
-        }
-
-        /// <summary>
         /// 显示消息框，可在任意线程调用。
         /// </summary>
         public static DialogResult ShowMsg(this Control control, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
