@@ -1,7 +1,6 @@
 using Garretor.Dispenser.UI.UserControls.Pages;
 using Garretor.Product.Entities;
 using Garretor.Product.UI.UserControls;
-using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Timers;
@@ -27,32 +26,6 @@ namespace Garretor.Product.Tests
         private static List<ProductLog_row> AllLogs(TestHost host)
         {
             return host.Logs.GetListAndCountAsync(x => true, null!).Result.Item1;
-        }
-
-        /// <summary>
-        /// Shows the recipe screen and waits until both list refreshes of its Load have rebound the
-        /// list and cleared the log panel, so a later click is not undone by them.
-        /// </summary>
-        private static async Task<UcProduct> ShowScreenAsync(TestHost host, int rows)
-        {
-            var uc = new UcProduct();
-            var resets = 0;
-            var logResets = 0;
-            TestHost.Field<BindingList<Product_view>>(uc, "bindingProductList").ListChanged += (s, e) => resets += e.ListChangedType == ListChangedType.Reset ? 1 : 0;
-            TestHost.Field<BindingList<ProductLog_row>>(Panel(uc), "bindingLogList").ListChanged += (s, e) => logResets += e.ListChangedType == ListChangedType.Reset ? 1 : 0;
-            host.Show(uc);
-            await TestHost.Until(() => resets >= 2 && logResets >= 2 && TestHost.Field<DataGridView>(uc, "dvMain").Rows.Count == rows);
-            return uc;
-        }
-
-        /// <summary>
-        /// Clicks the recipe row as a user would: makes it current and raises the grid's CellClick.
-        /// </summary>
-        private static void ClickRow(UcProduct uc, int rowIndex)
-        {
-            var grid = TestHost.Field<DataGridView>(uc, "dvMain");
-            grid.CurrentCell = grid.Rows[rowIndex].Cells[1];
-            typeof(UcProduct).GetMethod("DvMain_CellClick", Private)!.Invoke(uc, new object[] { grid, new DataGridViewCellEventArgs(1, rowIndex) });
         }
 
         private static UcProductLogs Panel(UcProduct uc)
@@ -106,10 +79,10 @@ namespace Garretor.Product.Tests
                     await AddLogAsync(host, a.Id, "too old", now.AddMonths(-6).AddDays(-1));
                     await AddLogAsync(host, b.Id, "b0", now);
 
-                    var uc = await ShowScreenAsync(host, 2);
+                    var uc = await RecipeScreenTests.ShowAsync(host, 2);
                     var logGrid = LogGrid(uc);
                     var pager = Pager(uc);
-                    ClickRow(uc, 0);
+                    await RecipeScreenTests.ClickRowAsync(uc, 0);
                     await TestHost.Until(() => logGrid.Rows.Count == 20 && PageText(pager) == "1/2 (25)");
                     Assert.Equal(Enumerable.Range(0, 20).Select(i => "a" + i), Shown(logGrid));
                     await TestHost.Until(() => logGrid.Rows[0].HeaderCell.Value as string == "1");
@@ -145,18 +118,18 @@ namespace Garretor.Product.Tests
                     }
                     await AddLogAsync(host, b.Id, "b0", now);
 
-                    var uc = await ShowScreenAsync(host, 3);
+                    var uc = await RecipeScreenTests.ShowAsync(host, 3);
                     var logGrid = LogGrid(uc);
                     var pager = Pager(uc);
-                    ClickRow(uc, 0);
+                    await RecipeScreenTests.ClickRowAsync(uc, 0);
                     await TestHost.Until(() => logGrid.Rows.Count == 20);
                     TestHost.Field<Button>(pager, "btnLast").PerformClick();
                     await TestHost.Until(() => logGrid.Rows.Count == 1 && PageText(pager) == "2/2 (21)");
 
-                    ClickRow(uc, 1);
+                    await RecipeScreenTests.ClickRowAsync(uc, 1);
                     await TestHost.Until(() => Shown(logGrid).SequenceEqual(new[] { "b0" }) && PageText(pager) == "1/1 (1)");
 
-                    ClickRow(uc, 2);
+                    await RecipeScreenTests.ClickRowAsync(uc, 2);
                     await TestHost.Until(() => logGrid.Rows.Count == 0 && PageText(pager) == "1/1 (0)");
                 });
             }
@@ -176,13 +149,13 @@ namespace Garretor.Product.Tests
                     await AddLogAsync(host, a.Id, "29 days", now.AddDays(-29));
 
                     host.Products.ProductConfig.LogDays = -1;
-                    RunCleanup(await ShowScreenAsync(host, 1));
+                    RunCleanup(await RecipeScreenTests.ShowAsync(host, 1));
                     // With LogDays < 0 nothing is started, so there is no result to wait for.
                     await Task.Delay(500);
                     Assert.Equal(3, AllLogs(host).Count);
 
                     host.Products.ProductConfig.LogDays = 30;
-                    RunCleanup(await ShowScreenAsync(host, 1));
+                    RunCleanup(await RecipeScreenTests.ShowAsync(host, 1));
                     await TestHost.Until(() => AllLogs(host).Count == 1);
                     Assert.Equal("29 days", AllLogs(host)[0].Log);
                 });

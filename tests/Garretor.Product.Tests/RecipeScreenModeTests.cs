@@ -43,7 +43,7 @@ namespace Garretor.Product.Tests
                     Assert.True(uc.IsReadOnlyMode);
                     await TestHost.Until(() => Buttons(uc) == "0000");
                     GlobalUserManager.Instance.Login("admin", RoleType.Administrator);
-                    await FlushAsync(uc);
+                    await RecipeScreenTests.FlushAsync(uc);
                     Assert.Equal("0000", Buttons(uc));
                     uc.SetReadOnlyMode(false);
                     await TestHost.Until(() => Buttons(uc) == "1111");
@@ -188,16 +188,6 @@ namespace Garretor.Product.Tests
                     }
                 });
             }
-        }
-
-        /// <summary>
-        /// Waits until the work the control has already queued on the UI thread has run.
-        /// </summary>
-        private static async Task FlushAsync(Control control)
-        {
-            var done = new TaskCompletionSource<bool>();
-            control.BeginInvoke(new Action(() => done.SetResult(true)));
-            await done.Task;
         }
 
         /// <summary>

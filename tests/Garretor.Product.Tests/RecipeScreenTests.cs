@@ -56,7 +56,7 @@ namespace Garretor.Product.Tests
                     await AddAsync(host, "EF3", "y", 3);
                     var uc = await ShowAsync(host, 3);
 
-                    Field<TextBox>(uc, "txtQueryWords").Text = "AB";
+                    TestHost.Field<TextBox>(uc, "txtQueryWords").Text = "AB";
                     await PressAsync(uc.btnSearch);
                     Assert.Equal(new[] { "AB1", "CD2" }, Column(uc, "colProductId"));
 
@@ -82,7 +82,7 @@ namespace Garretor.Product.Tests
 
                     await PressAsync(uc.btnCurrent);
 
-                    Assert.Equal(2, Field<DataGridView>(uc, "dvMain").CurrentRow.Index);
+                    Assert.Equal(2, TestHost.Field<DataGridView>(uc, "dvMain").CurrentRow.Index);
                     Assert.Equal(c.Id.ToString(), Text(uc, "txtGuid"));
                     Assert.Equal("C1", Text(uc, "txtProductId"));
                 });
@@ -131,7 +131,7 @@ namespace Garretor.Product.Tests
                     await ClickRowAsync(uc, 1);
 
                     await StartEditAsync(uc, uc.btnCreate);
-                    Field<RadioButton>(uc, "rdoCurrentSelected").Checked = true;
+                    TestHost.Field<RadioButton>(uc, "rdoCurrentSelected").Checked = true;
                     SetText(uc, "txtProductId", "B2");
                     await SaveAsync(uc);
 
@@ -294,7 +294,7 @@ namespace Garretor.Product.Tests
                         string.Format(ProductResources.StrTipsDeleteConfirm, "b"),
                     }, host.Messages);
                     Assert.Equal(new[] { (1, "A1"), (0, "B1") }, (await LiveRowsAsync(host)).Select(x => (x.State, x.ProductId)));
-                    Assert.Equal(2, Field<DataGridView>(uc, "dvMain").Rows.Count);
+                    Assert.Equal(2, TestHost.Field<DataGridView>(uc, "dvMain").Rows.Count);
                 });
             }
         }
@@ -379,7 +379,7 @@ namespace Garretor.Product.Tests
                         await AddAsync(host, id, id, sort, version: 2);
                     }
                     var uc = await ShowAsync(host, 4);
-                    var grid = Field<DataGridView>(uc, "dvMain");
+                    var grid = TestHost.Field<DataGridView>(uc, "dvMain");
                     var drop = typeof(UcProduct).GetMethod("DataGridView_DragDrop", Private);
                     var outside = grid.PointToScreen(new System.Drawing.Point(grid.Width - 2, grid.Height - 2));
                     var target = grid.RectangleToScreen(grid.GetRowDisplayRectangle(1, false));
@@ -418,18 +418,18 @@ namespace Garretor.Product.Tests
         /// Shows the screen and waits until both list refreshes of its Load (the first one and the
         /// one the language pass starts) have finished.
         /// </summary>
-        private static async Task<UcProduct> ShowAsync(TestHost host, int rows)
+        internal static async Task<UcProduct> ShowAsync(TestHost host, int rows)
         {
             var uc = new UcProduct();
             var resets = 0;
-            Field<BindingList<Product_view>>(uc, "bindingProductList").ListChanged += (s, e) =>
+            TestHost.Field<BindingList<Product_view>>(uc, "bindingProductList").ListChanged += (s, e) =>
             {
                 if (e.ListChangedType == ListChangedType.Reset)
                     resets++;
             };
             var logResets = 0;
-            var logs = Field<UcProductLogs>(uc, "ucProductLogs");
-            Field<BindingList<ProductLog_row>>(logs, "bindingLogList").ListChanged += (s, e) =>
+            var logs = TestHost.Field<UcProductLogs>(uc, "ucProductLogs");
+            TestHost.Field<BindingList<ProductLog_row>>(logs, "bindingLogList").ListChanged += (s, e) =>
             {
                 if (e.ListChangedType == ListChangedType.Reset)
                     logResets++;
@@ -437,7 +437,7 @@ namespace Garretor.Product.Tests
             host.Show(uc);
             // Each refresh rebinds the list, then shows the details, which clears or fills the
             // log panel; after both, only the queued button states remain.
-            await TestHost.Until(() => resets >= 2 && logResets >= 2 && Field<DataGridView>(uc, "dvMain").Rows.Count == rows);
+            await TestHost.Until(() => resets >= 2 && logResets >= 2 && TestHost.Field<DataGridView>(uc, "dvMain").Rows.Count == rows);
             await FlushAsync(uc);
             return uc;
         }
@@ -446,7 +446,7 @@ namespace Garretor.Product.Tests
         /// Clicks a row as a user does: the row becomes current, the click handler runs and the
         /// button states it queues are applied.
         /// </summary>
-        private static async Task ClickRowAsync(UcProduct uc, int index)
+        internal static async Task ClickRowAsync(UcProduct uc, int index)
         {
             var grid = MoveTo(uc, index);
             typeof(UcProduct).GetMethod("DvMain_CellClick", Private).Invoke(uc, new object[] { grid, new DataGridViewCellEventArgs(1, index) });
@@ -458,7 +458,7 @@ namespace Garretor.Product.Tests
         /// </summary>
         private static DataGridView MoveTo(UcProduct uc, int index)
         {
-            var grid = Field<DataGridView>(uc, "dvMain");
+            var grid = TestHost.Field<DataGridView>(uc, "dvMain");
             grid.CurrentCell = grid.Rows[index].Cells[1];
             return grid;
         }
@@ -474,7 +474,10 @@ namespace Garretor.Product.Tests
             await TestHost.Until(() => button.Enabled);
         }
 
-        private static Task FlushAsync(Control control)
+        /// <summary>
+        /// Waits until the work the control has already queued on the UI thread has run.
+        /// </summary>
+        internal static Task FlushAsync(Control control)
         {
             var done = new TaskCompletionSource<bool>();
             control.BeginInvoke(new Action(() => done.SetResult(true)));
@@ -510,28 +513,23 @@ namespace Garretor.Product.Tests
 
         private static string?[] Column(UcProduct uc, string column)
         {
-            return Field<DataGridView>(uc, "dvMain").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[column].Value as string).ToArray();
+            return TestHost.Field<DataGridView>(uc, "dvMain").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[column].Value as string).ToArray();
         }
 
         private static string?[] LogTexts(UcProduct uc)
         {
-            var grid = Field<DataGridView>(Field<UcProductLogs>(uc, "ucProductLogs"), "dvLog");
+            var grid = TestHost.Field<DataGridView>(TestHost.Field<UcProductLogs>(uc, "ucProductLogs"), "dvLog");
             return grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["colLogContent"].Value as string).ToArray();
         }
 
         private static string Text(UcProduct uc, string textBox)
         {
-            return Field<TextBox>(uc, textBox).Text;
+            return TestHost.Field<TextBox>(uc, textBox).Text;
         }
 
         private static void SetText(UcProduct uc, string textBox, string text)
         {
-            Field<TextBox>(uc, textBox).Text = text;
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            return TestHost.Field<T>(target, name);
+            TestHost.Field<TextBox>(uc, textBox).Text = text;
         }
     }
 }
