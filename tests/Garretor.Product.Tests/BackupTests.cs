@@ -1,6 +1,7 @@
 using Garretor.Product.Entities;
 using Garretor.Product.UI.Forms;
 using Garretor.Product.UI.UserControls.Backup;
+using Mono.Data.Sqlite;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -45,6 +46,20 @@ namespace Garretor.Product.Tests
         private static List<ProductBackup_row> StoredBackups(TestHost host, long productRowId)
         {
             return host.Backups.GetListAndCountAsync(x => x.ProductRowId == productRowId, null!).Result.Item1;
+        }
+
+        /// <summary>
+        /// Makes the database refuse every INSERT or UPDATE on a table, as a full or locked file does.
+        /// </summary>
+        private static void Refuse(TestHost host, string statement, string table)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + host.DbPath))
+            using (var command = connection.CreateCommand())
+            {
+                connection.Open();
+                command.CommandText = $"CREATE TRIGGER \"refuse{statement}\" BEFORE {statement} ON \"{table}\" BEGIN SELECT RAISE(ABORT, 'refused'); END";
+                command.ExecuteNonQuery();
+            }
         }
 
         private static DataGridView Grid(Control list)
@@ -296,7 +311,7 @@ namespace Garretor.Product.Tests
         }
 
         [Fact]
-        public void RevertDataAsync_ReportsAMissingRecordOrNothingToChangeAndWritesNothing()
+        public void RevertDataAsync_ReportsAMissingRecordNothingToChangeOrAFailedWrite()
         {
             using (var host = new TestHost())
             {
@@ -317,6 +332,25 @@ namespace Garretor.Product.Tests
                     Assert.Equal("回退操作失败!" + Environment.NewLine + "没有选择要变更的内容！", host.Messages[2]);
                     Assert.Equal("new", Stored(host, a.Id).Name);
                     Assert.Single(StoredBackups(host, a.Id));
+
+                    // With "back up first" the call returns once the revert is written and shown;
+                    // a refused backup cancels the revert and a refused update is reported.
+                    await productList.RevertDataAsync(a.Id, backup.Id, new List<string> { "Remark" }, true);
+                    Assert.Equal(("回退成功!", "old remark", 2), (host.Messages.Last(), Stored(host, a.Id).Remark, StoredBackups(host, a.Id).Count));
+                    Refuse(host, "INSERT", "ProductBackup_row");
+                    await productList.RevertDataAsync(a.Id, backup.Id, new List<string> { "ProductName" }, true);
+                    Assert.Equal("new", Stored(host, a.Id).Name);
+                    Refuse(host, "UPDATE", "Product_row");
+                    await productList.RevertDataAsync(a.Id, backup.Id, new List<string> { "ProductName" }, false);
+                    await TestHost.Until(() => host.Messages.Count == 7);
+                    Assert.Equal(new[]
+                    {
+                        "回退成功!",
+                        "回退前备份失败！" + Environment.NewLine + "回退取消！",
+                        "数据库更新失败!" + Environment.NewLine + "配方ID:" + a.Id,
+                        "回退操作失败!" + Environment.NewLine + "IsCompleted:True Result:False",
+                    }, host.Messages.Skip(3));
+                    Assert.Equal("new", Stored(host, a.Id).Name);
                 });
             }
         }
@@ -331,6 +365,10 @@ namespace Garretor.Product.Tests
                     var now = DateTime.Now;
                     var a = await AddProductAsync(host, "A1", now.AddHours(-2));
                     await AddProductAsync(host, "B1", now.AddHours(-1));
+                    var early = new UcProductList();
+                    early.SetSelectMode(true);
+                    host.Show(early);
+                    Assert.True(TestHost.Field<Button>(early, "btnSelectConfirm").Visible);
                     var list = host.Show(new UcProductList());
                     await TestHost.Until(() => Grid(list).Rows.Count == 2);
                     var raised = new List<string>();
@@ -384,6 +422,11 @@ namespace Garretor.Product.Tests
                     var a = await AddProductAsync(host, "A1", DateTime.Now.AddDays(-1));
                     var older = await AddBackupAsync(host, a, DateTime.Now.AddHours(-1), "older");
                     await AddBackupAsync(host, a, DateTime.Now, "newer");
+                    var early = new UcBackupList();
+                    early.SetSelectMode(true);
+                    host.Show(early);
+                    Assert.False(TestHost.Field<Button>(early, "btnRevert").Visible);
+                    Assert.True(TestHost.Field<Button>(early, "btnSelectConfirm").Visible);
                     var list = new UcBackupList();
                     list.SetProductId(a.Id);
                     host.Show(list);

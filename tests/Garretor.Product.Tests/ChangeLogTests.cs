@@ -131,6 +131,10 @@ namespace Garretor.Product.Tests
 
                     await RecipeScreenTests.ClickRowAsync(uc, 2);
                     await TestHost.Until(() => logGrid.Rows.Count == 0 && PageText(pager) == "1/1 (0)");
+
+                    // A refresh returns once the grid shows the entries.
+                    await Panel(uc).Refresh(b.Id);
+                    Assert.Equal(new[] { "b0" }, Shown(logGrid));
                 });
             }
         }

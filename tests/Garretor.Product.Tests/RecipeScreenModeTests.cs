@@ -2,6 +2,7 @@ using Garretor.Internationalization;
 using Garretor.Product.UI.Properties;
 using Garretor.Product.UI.UserControls;
 using Garretor.User;
+using Garretor.User.Entities.User;
 using Garretor.User.Enums;
 using System.Windows.Forms;
 using Xunit;
@@ -124,12 +125,8 @@ namespace Garretor.Product.Tests
             }
         }
 
-        /// <summary>
-        /// Fails at present: the closed screen's timer keeps saving its old copy of the current
-        /// recipe over the changes saved since (see the report).
-        /// </summary>
         [Fact]
-        public void AutoSave_StopsWhenTheScreenIsClosed()
+        public void Closing_StopsAutoSaveAndSignInHandling()
         {
             using (var host = new TestHost())
             {
@@ -139,6 +136,8 @@ namespace Garretor.Product.Tests
                     var a = Add(host, "A", "Alpha", 1, state: 1);
                     var closed = await ShowAsync(host);
                     closed.FindForm()!.Dispose();
+                    var loginHandlers = TestHost.Field<EventHandler<UserInfo>?>(GlobalUserManager.Instance, "OnUserLoginChanged")?.GetInvocationList() ?? new Delegate[0];
+                    Assert.DoesNotContain(loginHandlers, x => x.Target == closed);
                     var uc = await ShowAsync(host);
 
                     uc.CurrentProductInfo!.Remark = "new";

@@ -204,6 +204,9 @@ namespace Garretor.Product.Tests
                     var backup = (await host.Backups.GetListAndCountAsync(x => true, null)).Item1.Single();
                     Assert.Equal((b.Id, "B1", "b", "r", log), (backup.ProductRowId, backup.ProductId, backup.Name, backup.Remark, backup.BackupLog));
                     Assert.Equal("b2", Column(uc, "colName")[1]);
+                    // After the refresh the edited row is still the one the buttons act on.
+                    await FlushAsync(uc);
+                    Assert.Equal(1, TestHost.Field<DataGridView>(uc, "dvMain").CurrentRow.Index);
                 });
             }
         }

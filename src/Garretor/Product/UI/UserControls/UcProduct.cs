@@ -221,11 +221,16 @@ namespace Garretor.Product.UI.UserControls
 
 
                     ucProductLogs.KeepDays = _productManager.ProductConfig.LogDays;
-                    // The language subscription made in Load is removed and the auto-save timer
-                    // stopped on dispose, so neither calls into this control afterwards.
+                    // The language and sign-in subscriptions are removed and the auto-save timer
+                    // stopped on dispose, so none calls into this control afterwards.
                     this.Disposed += (ss, ee) =>
                     {
                         GlobalInternationalizationManager.Language.OnLanguageChanged -= OnLanguageChanged;
+                        if (_userManager != null)
+                        {
+                            _userManager.OnUserLoginChanged -= UserManager_OnUserLoginChanged;
+                            _userManager.OnUserLogoutChanged -= UserManager_OnUserLogoutChanged;
+                        }
                         _saveTimer?.Stop();
                         _saveTimer?.Dispose();
                     };
@@ -1280,7 +1285,7 @@ namespace Garretor.Product.UI.UserControls
                     if (rowIndex >= 0 && dv.RowCount > rowIndex)
                     {
                         dv.Rows[rowIndex].Selected = true;
-                        dv.Rows[rowIndex].Cells[col].Selected = true;
+                        dv.CurrentCell = dv.Rows[rowIndex].Cells[col];
                     }
                 }));
             }

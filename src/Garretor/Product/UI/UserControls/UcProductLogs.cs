@@ -93,12 +93,13 @@ namespace Garretor.Product.UI.UserControls
                     _deleteTimer.Elapsed += DeleteTimer_Elapsed;
                     _deleteTimer.Start();
                     // The global language manager holds this handler, so it is removed when the
-                    // control is disposed. Otherwise a disposed control would keep receiving
-                    // language changes.
+                    // control is disposed, and the cleanup timer is released with it. Otherwise
+                    // a disposed control would keep receiving language changes and cleanups.
                     Disposed += (ss, ee) =>
                     {
                         GlobalInternationalizationManager.Language.OnLanguageChanged -=
                             OnLanguageChanged;
+                        _deleteTimer.Dispose();
                     };
                 }
                 catch (Exception e)
@@ -276,7 +277,7 @@ namespace Garretor.Product.UI.UserControls
 
                                         await ucPage.SetButtonEnable();
                                     }
-                                });
+                                }).Unwrap();
                     }
                     
                 }
@@ -333,7 +334,7 @@ namespace Garretor.Product.UI.UserControls
             }
         }
 
-        private void DeleteTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private async void DeleteTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             try
             {
@@ -349,7 +350,7 @@ namespace Garretor.Product.UI.UserControls
                     // removes every entry created before the timer fired.
                     Expression<Func<ProductLog_row, bool>> whereExpCondition =
                         x => x.CreationTime < DateTime.Now.AddDays(-KeepDays);
-                    _productLogManager.DeleteAsync(whereExpCondition);
+                    await _productLogManager.DeleteAsync(whereExpCondition);
                 }
             }
             catch (Exception exception)

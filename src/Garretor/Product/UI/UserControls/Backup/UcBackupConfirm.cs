@@ -76,7 +76,7 @@ namespace Garretor.Product.UI.UserControls.Backup
 {
     try
     {
-        _logger = LoggerFactory.Instance.CreateLogger<UcBackupList>();
+        _logger = LoggerFactory.Instance.CreateLogger<UcBackupConfirm>();
     }
     catch (Exception ex)
     {

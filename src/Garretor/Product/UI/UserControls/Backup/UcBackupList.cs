@@ -96,9 +96,9 @@ namespace Garretor.Product.UI.UserControls.Backup
         {
             try
             {
-                // Before the handle exists the call is ignored, so the designer defaults remain:
-                // revert shown and the select buttons hidden.
-                if (!this.IsHandleCreated || this.IsDisposed) return;
+                // Before the handle exists the buttons are set directly, so a mode set right
+                // after construction is shown when the control is.
+                if (this.IsDisposed) return;
                 if (this.DesignMode == true) return;
 
                 ControlExtensions.Invoke(this, new Action(() =>
@@ -206,7 +206,7 @@ namespace Garretor.Product.UI.UserControls.Backup
                             // unchanged.
                             if (this.ShowMsg($"确定要回退到 {dt:yyyy-MM-dd HH:mm:ss} 的版本吗？", "回退确认", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
                             {
-                                FormBackupConfirm frmBackupConfirm = new FormBackupConfirm();
+                                using FormBackupConfirm frmBackupConfirm = new FormBackupConfirm();
                                 var result = frmBackupConfirm.ShowDialog();
                                 if (result == DialogResult.OK)
                                 {
@@ -352,7 +352,7 @@ namespace Garretor.Product.UI.UserControls.Backup
                                     bindingList.InsertRange(0, lstProductBackups);
                                 }));
                             }
-                        });
+                        }).Unwrap();
                     }
                 }
                 catch (Exception ex)

@@ -436,12 +436,11 @@ namespace Garretor.Product.UI.UserControls.Backup
                             UpdateTime = productInfo.UpdateTime,
                         };
                         // The backup is inserted before the product is changed, so the state
-                        // before the revert can be recovered. The x.IsCompleted check is also true
-                        // for a faulted task, so the else branch is not reached when the insert
-                        // fails with an exception.
+                        // before the revert can be recovered. Only an insert that ran to
+                        // completion lets the revert go on; a faulted one cancels it.
                         await _productBackupManager.InsertAsync(bkInf).ContinueWith(async x =>
                         {
-                            if (x.IsCompleted)
+                            if (x.Status == TaskStatus.RanToCompletion)
                             {
                                 // bkInf.Id is logged here on the assumption that the insert fills
                                 // in the new Id.
@@ -454,7 +453,7 @@ namespace Garretor.Product.UI.UserControls.Backup
                                 _logger?.LogError($"回退前备份失败！回退取消！");
                                 this.ShowMsg("回退前备份失败！" + System.Environment.NewLine + "回退取消！", "异常", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
-                        });
+                        }).Unwrap();
                     }
                     else
                     {
@@ -553,8 +552,6 @@ namespace Garretor.Product.UI.UserControls.Backup
                     }
                     else
                     {
-                        // Reading x.Result when the task faulted throws again inside this
-                        // continuation.
                         _logger?.LogError($"回退操作失败!IsCompleted:{x.IsCompleted} Result:{x.Result}");
                         this.ShowMsg($"回退操作失败!{System.Environment.NewLine}IsCompleted:{x.IsCompleted} Result:{x.Result}", "异常", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         // 重新刷新画面
@@ -584,7 +581,7 @@ namespace Garretor.Product.UI.UserControls.Backup
             {
                 await _productManager.UpdateProductAsync(productInfo).ContinueWith(x/*Task<int>*/ =>
                 {
-                    if (x.IsCompleted)
+                    if (x.Status == TaskStatus.RanToCompletion)
                     {
                         // An update affecting zero rows is treated as a failure and reported to
                         // the user.
@@ -686,9 +683,9 @@ namespace Garretor.Product.UI.UserControls.Backup
         {
             try
             {
-                // This returns before a handle exists, so a select mode set too early is not
-                // applied. The designer leaves the select buttons hidden by default.
-                if (IsHandleCreated == false || IsDisposed) return;
+                // Before a handle exists the buttons are set directly, so a select mode set
+                // right after construction is applied when the control is shown.
+                if (IsDisposed) return;
 
                 if (DesignMode == false)
                 {
