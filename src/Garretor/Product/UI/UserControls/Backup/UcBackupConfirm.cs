@@ -28,11 +28,11 @@ namespace Garretor.Product.UI.UserControls.Backup
             {
                 // Dispatch is by control Name, so both buttons share this handler; any other
                 // sender falls through silently.
-                string str_BtnName = (sender as Control).Name;
-                switch (str_BtnName)
+                string btnName = (sender as Control).Name;
+                switch (btnName)
                 {
                     case "btnConfirm":
-                        List<string> list_DtColumn = new List<string>();
+                        List<string> itemNames = new List<string>();
                         // Only direct children of grpBackupItems are scanned, in Controls order,
                         // so the list order follows the designer's Add order and
                         // chbSaveBeforeRevert is never included.
@@ -44,14 +44,14 @@ namespace Garretor.Product.UI.UserControls.Backup
                                 // The checkbox Text, not its Name, goes into the list, so renaming
                                 // a caption changes the restored field; chbSaveTime sends
                                 // "UpdateTime" and chbProductHR sends "CreationTime".
-                                list_DtColumn.Add(cb.Text);
+                                itemNames.Add(cb.Text);
                             }
                         }
                         // With nothing ticked the callback is not raised and an error box is shown
                         // instead.
-                        if (list_DtColumn.Count > 0)
+                        if (itemNames.Count > 0)
                         {
-                            OnConfirm?.Invoke(list_DtColumn, chbSaveBeforeRevert.Checked);
+                            OnConfirm?.Invoke(itemNames, chbSaveBeforeRevert.Checked);
                         }
                         else
                         {
@@ -66,9 +66,9 @@ namespace Garretor.Product.UI.UserControls.Backup
             }
             catch (Exception ex)
             {
-                string str_EstringMsg = ex.Message + "\n" + ex.StackTrace;
-                System.Diagnostics.Debug.WriteLine(str_EstringMsg);
-                _logger?.LogError(str_EstringMsg);
+                string msgLog = ex.Message + "\n" + ex.StackTrace;
+                System.Diagnostics.Debug.WriteLine(msgLog);
+                _logger?.LogError(msgLog);
             }
         }
         
@@ -80,9 +80,9 @@ namespace Garretor.Product.UI.UserControls.Backup
     }
     catch (Exception ex)
     {
-        string str_EstringMsg = ex.Message + "\n" + ex.StackTrace;
-        System.Diagnostics.Debug.WriteLine(str_EstringMsg);
-        _logger?.LogError(str_EstringMsg);
+        string msgLog = ex.Message + "\n" + ex.StackTrace;
+        System.Diagnostics.Debug.WriteLine(msgLog);
+        _logger?.LogError(msgLog);
     }
 }
     }
