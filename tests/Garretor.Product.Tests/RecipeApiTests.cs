@@ -12,7 +12,7 @@ using Xunit;
 namespace Garretor.Product.Tests
 {
     /// <summary>
-    /// The calls the dispensing program makes on UcProduct (jobs 12-18).
+    /// The calls the dispensing program makes on UcProduct.
     /// </summary>
     public class RecipeApiTests
     {

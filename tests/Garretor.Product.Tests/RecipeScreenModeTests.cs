@@ -12,7 +12,7 @@ namespace Garretor.Product.Tests
 {
     /// <summary>
     /// How the recipe screen follows the program: signed-in role and read-only mode, auto-save
-    /// of the current recipe, and language (jobs 9-11).
+    /// of the current recipe, and language.
     /// </summary>
     public class RecipeScreenModeTests
     {
