@@ -1222,7 +1222,7 @@ namespace Garretor.Product.UI.UserControls
                             if (tmp != productInfos[i].Sort)
                             {
                                 // The two-argument call resolves to the private Product_row
-                                // overload with autoIncreaseVersinSN false, so reordering never
+                                // overload with autoIncreaseVersionSN false, so reordering never
                                 // raises VersionSequenceNumber.
                                 await SaveProductAsync(productInfos[i], false);
                             }
@@ -1498,7 +1498,7 @@ namespace Garretor.Product.UI.UserControls
             // With id > 0, any row holding that Id counts as existing even when soft-deleted.
             // Otherwise only a live row with the same ProductId and Name counts, and rows with Id
             // 0 never count.
-            var isEcist = false;
+            var isExist = false;
             // 注意lambda表达式的嵌套，若作为参数，无法进行类型推断，因此采用先声明变量的方式初始化一个lambda表达式
             System.Linq.Expressions.Expression<Func<Product_row, bool>> predicate;
             if (id > 0)
@@ -1506,9 +1506,9 @@ namespace Garretor.Product.UI.UserControls
             else
                 predicate = x => x.Id != 0 && x.State != StateValue_Deleted && x.ProductId == productId && x.Name == productName;
             var (dat, datCount) = await _productManager.GetListAndCountAsync(predicate, x => x.OrderBy(y => y.Sort));
-            isEcist = datCount > 0;
+            isExist = datCount > 0;
 
-            return isEcist;
+            return isExist;
         }
 
         /// <summary>
@@ -1686,9 +1686,9 @@ namespace Garretor.Product.UI.UserControls
         /// changed zero rows returns false rather than throwing, because Result is read only after
         /// RanToCompletion is confirmed.
         /// </summary>
-        private async Task<bool> SaveProductAsync(Product_row product, bool autoIncreaseVersinSN = true)
+        private async Task<bool> SaveProductAsync(Product_row product, bool autoIncreaseVersionSN = true)
         {
-            if (autoIncreaseVersinSN)
+            if (autoIncreaseVersionSN)
             {
                 product.VersionSequenceNumber++;
             }
@@ -2409,13 +2409,13 @@ namespace Garretor.Product.UI.UserControls
                             if ((int)btnSave.Tag == 1)
                             {
                                 #region 新增记录
-                                var Sort = GetSort();
+                                var sort = GetSort();
                                 var newProductInfo = new Product_row()
                                 {
                                     ProductId = txtProductId.Text,
                                     Name = txtName.Text,
                                     Remark = txtRemark.Text,
-                                    Sort = Sort,
+                                    Sort = sort,
                                     UpdateTime = DateTime.Now,
                                     CreateUserId = UserName,
                                     UpdateUserId = UserName,
@@ -2578,13 +2578,13 @@ namespace Garretor.Product.UI.UserControls
             // The next Sort is one above the current maximum, not the row count. Example: Sorts 1,
             // 2, 5 give 6, and an empty list gives 1. Only rows in productInfos count, so an
             // active search filter narrows the set used.
-            var Sort = productInfos.Count + 1;
+            var sort = productInfos.Count + 1;
             if (productInfos.Count > 0)
             {
-                Sort = productInfos.Select(x => x.Sort).Max() + 1;
+                sort = productInfos.Select(x => x.Sort).Max() + 1;
             }
 
-            return Sort;
+            return sort;
         }
         #endregion
 
@@ -2849,7 +2849,7 @@ namespace Garretor.Product.UI.UserControls
             }
         }
 
-        private bool IsVisiable(Control control)
+        private bool IsVisible(Control control)
         {
             bool ret = true;
             try
@@ -2858,7 +2858,7 @@ namespace Garretor.Product.UI.UserControls
                 {
                     // True only when the control and every ancestor have a handle and are visible;
                     // a null parent ends the chain as true.
-                    ret = control.IsHandleCreated && control.Visible && IsVisiable(control.Parent);
+                    ret = control.IsHandleCreated && control.Visible && IsVisible(control.Parent);
                     if (!ret)
                         Debug.Write(control.Name + " ");
                 }

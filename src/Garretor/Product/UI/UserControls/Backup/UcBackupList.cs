@@ -402,10 +402,10 @@ namespace Garretor.Product.UI.UserControls.Backup
                     await ((ISQLiteManager<ProductBackup_row>)_productBackupManager).GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50)
                     .ContinueWith((x) =>
                     {
-                        var (entities, num) = x.Result;
+                        var (entities, totalRecordCount) = x.Result;
                         // When the count is zero the empty list stays, so callers never receive
                         // null from this method.
-                        if (num > 0)
+                        if (totalRecordCount > 0)
                         {
                             ret = entities;
                         }
@@ -467,8 +467,8 @@ namespace Garretor.Product.UI.UserControls.Backup
                     await ((ISQLiteManager<ProductLog_row>)_productLogManager).GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50)
                         .ContinueWith((x) =>
                         {
-                            var (entities, num) = x.Result;
-                            if (num > 0)
+                            var (entities, totalRecordCount) = x.Result;
+                            if (totalRecordCount > 0)
                             {
                                 ret = entities;
                             }

@@ -152,8 +152,8 @@ namespace Garretor.Product.UI.UserControls.Backup
                                 // A product with no matching count entry keeps whatever
                                 // BackupCount Product_view gave it. If the count query failed,
                                 // LoadBackupCount returned an empty list and no counts are set.
-                                var fund = z.Result.FirstOrDefault(zz => zz.Id == lstProducts[i].Id);
-                                if (fund != null) lstProducts[i].BackupCount = fund.Count;
+                                var found = z.Result.FirstOrDefault(zz => zz.Id == lstProducts[i].Id);
+                                if (found != null) lstProducts[i].BackupCount = found.Count;
                             }
                         }
 
@@ -225,13 +225,13 @@ namespace Garretor.Product.UI.UserControls.Backup
                     {
                         if (x != null && x.Status == TaskStatus.RanToCompletion)
                         {
-                            var (Result, totalRecordCount) = x.Result;
+                            var (entities, totalRecordCount) = x.Result;
                             // When the count is 0, ret stays as the empty list. A faulted or
                             // cancelled query also leaves the list empty, so the grid shows no
                             // rows instead of raising an error.
                             if (totalRecordCount > 0)
                             {
-                                ret = Result;
+                                ret = entities;
                             }
                         }
                     });
@@ -618,10 +618,10 @@ namespace Garretor.Product.UI.UserControls.Backup
                 // reported, and null is returned.
                 await _productManager.GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50).ContinueWith(x/*Task<(List<Product_row>, long)>*/ =>
                 {
-                    var (Result, totalRecordCount) = x.Result;
+                    var (entities, totalRecordCount) = x.Result;
                     if (totalRecordCount == 1)
                     {
-                        ret = Result[0];
+                        ret = entities[0];
                     }
                     else
                     {
@@ -654,10 +654,10 @@ namespace Garretor.Product.UI.UserControls.Backup
                 // wording but show the backup Id.
                 await _productBackupManager.GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50).ContinueWith(x =>
                 {
-                    var (Result, totalRecordCount) = x.Result;
+                    var (entities, totalRecordCount) = x.Result;
                     if (totalRecordCount == 1)
                     {
-                        ret = Result[0];
+                        ret = entities[0];
                     }
                     else
                     {
