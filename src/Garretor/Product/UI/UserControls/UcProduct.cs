@@ -362,8 +362,7 @@ namespace Garretor.Product.UI.UserControls
             {
                 if (x.Result.Count > 0)
                 {
-                    var list = x.Result.Select(y => new ProductInfo(y)).ToList();
-                    return list;
+                    return x.Result.Select(y => new ProductInfo(y)).ToList();
                 }
                 else
                     return new List<ProductInfo>();
@@ -661,8 +660,7 @@ namespace Garretor.Product.UI.UserControls
                             Product_row? thatProductInfo = null;
                             if (productList.Count() == 0)
                             {
-                                var re = await GetProductRowByIdAsync(productInfo!.Id);
-                                thatProductInfo = re;
+                                thatProductInfo = await GetProductRowByIdAsync(productInfo!.Id);
                             }
                             else
                             {
@@ -1734,9 +1732,7 @@ namespace Garretor.Product.UI.UserControls
             // ASCII letters and digits pass: "AB12" passes, while "AB-12" and "AB 12" fail.
             if (string.IsNullOrEmpty(productId) || string.IsNullOrEmpty(productId.Trim()))
             {
-                UcProduct ths = this;
-
-                ths.ShowMsg(ProductResources.StrTipsPlsInputProductId, ProductResources.StrTipsTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                this.ShowMsg(ProductResources.StrTipsPlsInputProductId, ProductResources.StrTipsTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 return false;
             }
@@ -1746,9 +1742,7 @@ namespace Garretor.Product.UI.UserControls
             // 用正则表达式验证输入是不是合法
             if (!System.Text.RegularExpressions.Regex.IsMatch(productId, pattern))
             {
-                UcProduct ths = this;
-
-                ths.ShowMsg(ProductResources.StrTipsPlsInputCorrectProductId, ProductResources.StrTipsTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                this.ShowMsg(ProductResources.StrTipsPlsInputCorrectProductId, ProductResources.StrTipsTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 return false;
             }
@@ -1869,8 +1863,6 @@ namespace Garretor.Product.UI.UserControls
                             }
                         }
 
-                        var oldVal = _curProductInfo?.Remark;
-
                         // From here on the current recipe is the first row with State 1 in the
                         // fresh list, not necessarily the one that was current before.
                         _curProductInfo = new ProductInfo(loadedRow);
@@ -1977,8 +1969,7 @@ namespace Garretor.Product.UI.UserControls
                         // 赋值Figure
                         if (productInfo.Data != null)
                         {
-                            var figure = productInfo.Data.Clone();
-                            productInfos[curIndex]!.Data = (byte[])figure;
+                            productInfos[curIndex]!.Data = (byte[])productInfo.Data.Clone();
                         }
 
                         await await SaveProductAsync(productInfos[curIndex]!, true).ContinueWith(async (x) =>
@@ -2064,8 +2055,7 @@ namespace Garretor.Product.UI.UserControls
                             // 赋值Figure
                             if (productInfo.Data != null)
                             {
-                                var figure = productInfo.Data.Clone();
-                                newProductInfo.Data = (byte[])figure;
+                                newProductInfo.Data = (byte[])productInfo.Data.Clone();
                             }
 
                             await await InsertProductAsync(newProductInfo).ContinueWith(async (y) =>
@@ -2211,7 +2201,7 @@ namespace Garretor.Product.UI.UserControls
                 btn.Enabled = false;
                 try
                 {
-                    string buttonName = (sender as Button)!.Name;
+                    string buttonName = btn.Name;
                     var isShowSelect = false;
 
                     var curIndex = GetCurrentRowIndex(this.dvMain);
@@ -2893,7 +2883,7 @@ namespace Garretor.Product.UI.UserControls
 
                     // The log write is not awaited. refreshUI defaults to true, so the log list is
                     // refreshed.
-                    var task = SaveLog(new ProductLog_row()
+                    _ = SaveLog(new ProductLog_row()
                     {
                         ProductRowId = after.Id,
                         User = UserName,

@@ -296,9 +296,8 @@ namespace Garretor.Product.UI.UserControls
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception exception)
             {
-                Exception exception = ex;
                 string msgLog = exception.Message + "\n" + exception.StackTrace;
                 Debug.WriteLine(msgLog);
                 _logger.LogError(msgLog);

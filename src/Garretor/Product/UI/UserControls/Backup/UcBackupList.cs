@@ -1,5 +1,4 @@
 using Garretor.Dispenser;
-using Garretor.Dispenser.Managers.SQLiteManagers;
 using Garretor.Logging;
 using Garretor.User;
 using Garretor.Windows.Forms;
@@ -399,7 +398,7 @@ namespace Garretor.Product.UI.UserControls.Backup
                 {
                     // Takes only the newest 50 backups (skip 0, take 50), ordered by CreationTime
                     // descending.
-                    await ((ISQLiteManager<ProductBackup_row>)_productBackupManager).GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50)
+                    await _productBackupManager.GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50)
                     .ContinueWith((x) =>
                     {
                         var (entities, totalRecordCount) = x.Result;
@@ -464,7 +463,7 @@ namespace Garretor.Product.UI.UserControls.Backup
                 {
                     // Also capped at 50 rows, so if there are more ids than that, the log notes of
                     // the oldest backups may not appear.
-                    await ((ISQLiteManager<ProductLog_row>)_productLogManager).GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50)
+                    await _productLogManager.GetListAndCountAsync(predicate, x => x.OrderByDescending(y => y.CreationTime), 0, 50)
                         .ContinueWith((x) =>
                         {
                             var (entities, totalRecordCount) = x.Result;
