@@ -308,7 +308,7 @@ namespace Garretor.Product.UI.UserControls.Backup
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Name = "UcProductList";
             this.Size = new System.Drawing.Size(1024, 768);
-            this.Load += new System.EventHandler(this.UcProduct_Load);
+            this.Load += new System.EventHandler(this.UcProductList_Load);
             this.pnlTitle.ResumeLayout(false);
             this.pnlTitle.PerformLayout();
             this.pnlData.ResumeLayout(false);

@@ -87,7 +87,7 @@ namespace Garretor.Product.UI.UserControls.Backup
             InitializeComponent();
         }
 
-        private void UcProduct_Load(object sender, EventArgs e)
+        private void UcProductList_Load(object sender, EventArgs e)
         {
             try
             {
