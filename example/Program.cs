@@ -36,6 +36,32 @@ namespace Garretor.Product.Example
             Application.Run(CreateMainForm(userName, role));
         }
 
+        /// <summary>
+        /// 在同一页上放置配方列表和备份列表：点击备份数打开该配方的备份，回退后刷新配方列表。
+        /// </summary>
+        internal static (UcProductList, UcBackupList) AddBackupPages(Control page)
+        {
+            var productList = new UcProductList { Dock = DockStyle.Fill };
+            var backupList = new UcBackupList { Dock = DockStyle.Fill, Visible = false };
+            productList.OnViewProductBackup = id =>
+            {
+                backupList.SetProductId(id);
+                productList.Visible = false;
+                backupList.Visible = true;
+            };
+            productList.OnRevertFinished = productList.RefreshData;
+            backupList.OnRevert = (productId, backupId, items, needBackup) => _ = productList.RevertDataAsync(productId, backupId, items, needBackup);
+            backupList.OnReturn = () =>
+            {
+                backupList.Visible = false;
+                productList.Visible = true;
+                productList.RefreshData();
+            };
+            page.Controls.Add(backupList);
+            page.Controls.Add(productList);
+            return (productList, backupList);
+        }
+
         private static Form CreateMainForm(string userName, RoleType role)
         {
             var form = new Form
@@ -53,24 +79,7 @@ namespace Garretor.Product.Example
 
             tabProduct.Controls.Add(new UcProduct { Dock = DockStyle.Fill });
 
-            var productList = new UcProductList { Dock = DockStyle.Fill };
-            var backupList = new UcBackupList { Dock = DockStyle.Fill, Visible = false };
-            productList.OnViewProductBackup = id =>
-            {
-                backupList.SetProductId(id);
-                productList.Visible = false;
-                backupList.Visible = true;
-            };
-            productList.OnRevertFinished = productList.RefreshData;
-            backupList.OnRevert = (productId, backupId, items, needBackup) => _ = productList.RevertDataAsync(productId, backupId, items, needBackup);
-            backupList.OnReturn = () =>
-            {
-                backupList.Visible = false;
-                productList.Visible = true;
-                productList.RefreshData();
-            };
-            tabBackup.Controls.Add(backupList);
-            tabBackup.Controls.Add(productList);
+            AddBackupPages(tabBackup);
 
             var menu = new MenuStrip();
             var menuLanguage = new ToolStripMenuItem("语言 Language");

@@ -84,30 +84,13 @@ namespace Garretor.Product.Tests
         }
 
         /// <summary>
-        /// Shows the recipe list and the backup list joined the way example/Program.cs joins them,
+        /// Shows the recipe list and the backup list joined by example/Program.cs,
         /// and waits until the recipe list shows the given number of rows.
         /// </summary>
         private static async Task<(UcProductList, UcBackupList)> ShowBackupPagesAsync(TestHost host, int rows)
         {
-            var productList = new UcProductList { Dock = DockStyle.Fill };
-            var backupList = new UcBackupList { Dock = DockStyle.Fill, Visible = false };
-            productList.OnViewProductBackup = id =>
-            {
-                backupList.SetProductId(id);
-                productList.Visible = false;
-                backupList.Visible = true;
-            };
-            productList.OnRevertFinished = productList.RefreshData;
-            backupList.OnRevert = (productId, backupId, items, needBackup) => _ = productList.RevertDataAsync(productId, backupId, items, needBackup);
-            backupList.OnReturn = () =>
-            {
-                backupList.Visible = false;
-                productList.Visible = true;
-                productList.RefreshData();
-            };
             var page = new Panel();
-            page.Controls.Add(backupList);
-            page.Controls.Add(productList);
+            var (productList, backupList) = Garretor.Product.Example.Program.AddBackupPages(page);
             host.Show(page);
             await TestHost.Until(() => Grid(productList).Rows.Count == rows);
             return (productList, backupList);
